@@ -520,7 +520,7 @@ namespace CyleVia.WPF {
 				SecondCounter++;
 				if (SecondCounter >= OneMinute) {
 					SecondCounter = 0;
-					if (UpdateChecker.IsExistsNewerVerRuntime() != default(UpdateChecker.ExistsErr)) {
+					if (UpdateChecker.IsExistsNewerVerRuntime() != default(UpdateChecker.resultType)) {
 						timer.Stop();
 						ToastWin w = new ToastWin() {
 														Owner = this
@@ -994,10 +994,7 @@ namespace CyleVia.WPF {
 			HwndSource hWndSource = HwndSource.FromHwnd(hWnd);
 			hWndSource.AddHook(WndProc);
 
-			Theme t = Application.Current.Resources.MergedDictionaries[0] as Theme;
-			if (t != null)
-				t.Color = DynamicAero2.ThemeColor.Blue;
-			ShowFakeButton(true);
+			ChangeTheme();
 		}
 
 		private void Window_Closed(object sender, EventArgs e)  {
