@@ -1,6 +1,8 @@
 using System.Windows;
 using Lannedor.FormUtils;
 using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
 
 namespace CyleVia.WPF
 {
@@ -33,6 +35,10 @@ namespace CyleVia.WPF
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            Assembly assembly = Assembly.GetExecutingAssembly();
+            label1.Content = assembly.GetCustomAttribute<AssemblyProductAttribute>().Product;
+            label2.Content = "Version " + assembly.GetName().Version;
+            label3.Content = RuntimeInformation.FrameworkDescription;
         }
     }
 }
