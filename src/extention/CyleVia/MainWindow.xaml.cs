@@ -86,7 +86,7 @@ namespace CyleVia.WPF {
 			}
 		}
 
-		private PositionType _PosType = PositionType.Any;
+		private PositionType _PosType = PositionType.LeftTop;
 
 		private void PosMnChecked(MenuItem CheckedMn) {
 			LeftTopMn.IsChecked =       LeftTopMn.Equals(CheckedMn)     ;
@@ -431,6 +431,7 @@ namespace CyleVia.WPF {
 
 			CyleViaConfig.LoadConfig();
 
+			TasktrayMn.IsChecked = tbTasktrayMn.IsChecked = true;
 			ShowTasktrayIcon = CyleViaConfig.Instance.ShowTasktrayIcon;
 			MByteMn.IsChecked = true;
 			tbMByteMn.IsChecked = true;
@@ -484,7 +485,9 @@ namespace CyleVia.WPF {
 			CalcSize();
 			UpdateTimeAndMem();
 
+			IgnoreTaskBarMn.IsChecked = tbIgnoreTaskBarMn.IsChecked = CyleViaConfig.Instance.IgnoreTaskBar;
 			IgnoreTaskBar = CyleViaConfig.Instance.IgnoreTaskBar;
+			StayOnTopMn.IsChecked = tbStayOnTopMn.IsChecked = CyleViaConfig.Instance.StayOnTop;
 			StayOnTop = CyleViaConfig.Instance.StayOnTop;
 			if (CyleViaConfig.Instance.PosType == PositionType.Any) {
 				Left = CyleViaConfig.Instance.Left;
@@ -492,6 +495,7 @@ namespace CyleVia.WPF {
 			}
 
 			PosType = CyleViaConfig.Instance.PosType;
+			DefaultColorMn.IsChecked = tbDefaultColorMn.IsChecked = true;
 			ColorType = CyleViaConfig.Instance.Color;
 			ChangeTheme();
 
