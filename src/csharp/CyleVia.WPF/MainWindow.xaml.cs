@@ -293,7 +293,7 @@ namespace CyleVia.WPF {
 			}
 		}
 
-		private string WeekdayStr => WeekdayStrs[(int)Weekday, int.Parse(DateTime.Now.DayOfWeek.ToString("d"))];
+		private string WeekdayStr => WeekdayStrs[(int)Weekday, (int)DateTime.Now.DayOfWeek];
 
 		private ulong MemModifier {
 			get {
@@ -343,10 +343,10 @@ namespace CyleVia.WPF {
 			int D = skeleton.IndexOf('D');
 			if (M == -1 || D == -1 || M < D) {
 				date_header =
-					$"{(int.Parse(Now.Month.ToString())):00}{separator}{(int.Parse(Now.Day.ToString())):00}";
+					$"{Now.Month:00}{separator}{Now.Day:00}";
 			} else {
 				date_header =
-					$"{(int.Parse(Now.Day.ToString())):00}{separator}{(int.Parse(Now.Month.ToString())):00}";
+					$"{Now.Day:00}{separator}{Now.Month:00}";
 			}
 
 			DateLB.Content = date_header + WeekdayStr;
@@ -524,7 +524,7 @@ namespace CyleVia.WPF {
 				SecondCounter++;
 				if (SecondCounter >= OneMinute) {
 					SecondCounter = 0;
-					if (UpdateChecker.IsExistsNewerVerRuntime() != default(UpdateChecker.resultType)) {
+					if (UpdateChecker.IsExistsNewerVerRuntime() != UpdateChecker.resultType.None) {
 						timer.Stop();
 						ToastWin w = new ToastWin() {
 														Owner = this
