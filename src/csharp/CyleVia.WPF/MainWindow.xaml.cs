@@ -676,18 +676,18 @@ namespace CyleVia.WPF {
 				totalPhys = status.ullTotalPhys / MemModifier;
 			}
 
-			ulong the_Lngth       = (ulong)totalPhys.ToString().Length;
-			ulong The_Biggest_Num = 0;
+			int   totalDigits = totalPhys.ToString().Length;
+			ulong biggestNum  = 0;
 
-			for (ulong i = 0; i < the_Lngth; i++) {
-				The_Biggest_Num = (The_Biggest_Num * 10) + 1;
+			for (int i = 0; i < totalDigits; i++) {
+				biggestNum = (biggestNum * 10) + 1;
 			}
 
 			string sBiggestMem = "";
 			if (ShowComma) {
-				sBiggestMem = ToCommaStr(The_Biggest_Num);
+				sBiggestMem = ToCommaStr(biggestNum);
 			} else {
-				sBiggestMem = The_Biggest_Num.ToString();
+				sBiggestMem = biggestNum.ToString();
 			}
 
 			sBiggestMem = sBiggestMem.Replace('1', N);
