@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 using System.Diagnostics;
 using System.Linq;
-using System.Linq.Expressions;
 using System;
 using System.Runtime.InteropServices;
 
@@ -33,13 +32,13 @@ namespace Lannedor.DotNetRuntimeUpdateCheker
             if (runtimeOptions.TryGetProperty("frameworks", out var frameworks))
             {
                 foreach (var framework in frameworks.EnumerateArray())
-                    if (Version.TryParse(framework.GetProperty("version").GetString(), out var vers))
+                    if (Version.TryParse(framework.GetProperty("version").GetString(), out _))
                         UsingRuntimeNames.Add((framework.GetProperty("name").GetString(), ver));
                 return;
             }
             if (runtimeOptions.TryGetProperty("framework", out var framework2))
             {
-                if (Version.TryParse(framework2.GetProperty("version").GetString(), out var vers2))
+                if (Version.TryParse(framework2.GetProperty("version").GetString(), out _))
                     UsingRuntimeNames.Add((framework2.GetProperty("name").GetString(), ver));
             }
         }
