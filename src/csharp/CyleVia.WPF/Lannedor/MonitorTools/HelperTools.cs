@@ -4,14 +4,6 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 
-using RECT = Lannedor.MonitorTools.RECT;
-using POINT = Lannedor.MonitorTools.POINT;
-using MONITORINFO = Lannedor.MonitorTools.MONITORINFO;
-using MONITORINFOEX = Lannedor.MonitorTools.MONITORINFOEX;
-using MonitorDefaultTo = Lannedor.MonitorTools.MonitorDefaultTo;
-using MonitorDpiType = Lannedor.MonitorTools.MonitorDpiType;
-using NativeMethods = Lannedor.MonitorTools.NativeMethods;
-
 namespace Lannedor.MonitorTools
 {
     internal class HelperTools
@@ -147,8 +139,7 @@ namespace Lannedor.MonitorTools
             if ((NativeMethods.GetClassName(hWnd, sb, sb.Capacity) != 0) 
                     && sb.ToString().Equals("Shell_SecondaryTrayWnd"))
             {
-                IntPtr lp = lparam;
-                TRAYRECTS rect = (TRAYRECTS)Marshal.PtrToStructure(lp, typeof(TRAYRECTS));
+                TRAYRECTS rect = (TRAYRECTS)Marshal.PtrToStructure(lparam, typeof(TRAYRECTS));
 
                 if (NativeMethods.GetWindowRect(hWnd, ref rect.TrayRect))
                 { 
@@ -161,7 +152,7 @@ namespace Lannedor.MonitorTools
                     else
                     {
                             rect.Found = true;
-                            Marshal.StructureToPtr(rect, lp, false);
+                            Marshal.StructureToPtr(rect, lparam, false);
                             ARetVal = false;
                     }
                 }
