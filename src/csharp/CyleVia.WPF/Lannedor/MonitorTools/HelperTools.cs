@@ -131,7 +131,7 @@ namespace Lannedor.MonitorTools
             public bool Found;
         };
 
-        private static bool EWFunc(IntPtr hWnd, IntPtr lparam)
+        private static bool FindSecondaryTrayProc(IntPtr hWnd, IntPtr lparam)
         {
             bool ARetVal = true;
 
@@ -180,7 +180,7 @@ namespace Lannedor.MonitorTools
                 try  
                 {
                     Marshal.StructureToPtr(trayRect, up, false);
-                    NativeMethods.EnumWindows(new NativeMethods.EnumWindowsDelegate(EWFunc), up);
+                    NativeMethods.EnumWindows(new NativeMethods.EnumWindowsDelegate(FindSecondaryTrayProc), up);
                     trayRect = (TRAYRECTS)Marshal.PtrToStructure(up, typeof(TRAYRECTS));
                 }  
                 finally  
