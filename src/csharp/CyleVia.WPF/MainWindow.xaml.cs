@@ -18,8 +18,6 @@ using Microsoft.Win32;
 
 using VistaBridge.UI;
 
-using Button = System.Windows.Controls.Button;
-using Clipboard = System.Windows.Clipboard;
 using Cursors = System.Windows.Input.Cursors;
 
 namespace CyleVia.WPF {
